@@ -1,0 +1,17 @@
+using System;
+
+namespace PenPusher.Hub.Messages
+{
+	internal class MessageException : Exception
+	{
+		private enum Type
+		{
+			UnknownMessage,
+			InvalidFormat
+		};
+
+		public MessageException(string message) : base(message)
+		{
+		}
+	}
+}
