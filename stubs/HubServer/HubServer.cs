@@ -21,7 +21,7 @@ namespace HubServer
         private readonly TcpListener listener;
         private readonly List<KeyValuePair<string, string[]>> forms = new List<KeyValuePair<string, string[]>>();
         private readonly string outputFolder;
-        private readonly List<Stream> clients = new List<Stream>();
+        private readonly List<TcpClient> clients = new List<TcpClient>();
 
         public Hub(int port, string formsFile, string outputFolder)
         {
@@ -75,6 +75,10 @@ namespace HubServer
                     while (true)
                     {
                         TcpClient client = this.listener.AcceptTcpClient();
+                        lock (this.clients)
+                        {
+                            this.clients.Add(client);
+                        }
                         new Thread(() => this.Serve(client)) { IsBackground = true }.Start();
                     }
                 }
@@ -90,7 +94,7 @@ namespace HubServer
             this.listener.Stop();
             lock (this.clients)
             {
-                this.clients.ForEach(client => client.Close());
+                this.clients.ForEach(client => client.Client.Shutdown(SocketShutdown.Both));
             }
         }
 
@@ -107,9 +111,9 @@ namespace HubServer
             }
             lock (this.clients)
             {
-                foreach (Stream client in this.clients)
+                foreach (TcpClient client in this.clients)
                 {
-                    Send(client, message);
+                    Send(client.GetStream(), message);
                 }
             }
             Console.WriteLine("Sent " + message.Type + " to " + this.clients.Count + " client(s)");
@@ -155,25 +159,22 @@ namespace HubServer
             }
             lock (this.clients)
             {
-                this.clients.Remove(stream);
+                this.clients.Remove(client);
             }
             client.Close();
         }
 
         private string Login(Stream stream, Request login)
         {
-            string email = login.GetField(0), phone = login.GetField(1), imei = login.GetField(2);
-            if (email == "" || phone == "")
+            // An empty field leaves no separator behind, so a login that lacks one has fewer fields.
+            if (login.FieldCount < 3)
             {
                 Send(stream, Reply(Message.MessageType.Status, "login", "ERROR", "The hub needs an e-mail address and a phone number."));
                 return null;
             }
-            Console.WriteLine("Login: " + email + ", " + phone + ", " + imei);
+            string email = login.GetField(0), imei = login.GetField(2);
+            Console.WriteLine("Login: " + email + ", " + login.GetField(1) + ", " + imei);
             Send(stream, Reply(Message.MessageType.Status, "login", "OK", "Welcome " + email));
-            lock (this.clients)
-            {
-                this.clients.Add(stream);
-            }
             return imei;
         }
 
@@ -287,6 +288,11 @@ namespace HubServer
     {
         public Request(MessageType messageType, byte[] payload, int maxFields) : base(messageType, payload, maxFields)
         {
+        }
+
+        public int FieldCount
+        {
+            get { return this.fields.Count; }
         }
 
         public byte[] GetFieldBytes(int index)
