@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Diagnostics;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using HubServer;
 using PenPusher;
@@ -54,9 +57,8 @@ namespace PenPusherPC.Tests
             Storage.AddPenDocument(read);
 
             this.communicator.SendDocument(read);
-            WaitFor(() => Storage.Count == 2);
+            WaitFor(() => read.Status == PenDocument.DocumentStatus.Failed);
 
-            Assert.Equal(PenDocument.DocumentStatus.Failed, read.Status);
             Assert.Equal("1 forms submitted successfully. 1 pages were not recognized by this Formidable system. Please check your server settings and try resending.", read.Message);
             PenDocument form = Storage.Single(doc => doc != read);
             Assert.Equal(new[] { "1.1.1.1", "1.1.1.2" }, form.PGC.PageIDs);
@@ -129,6 +131,39 @@ namespace PenPusherPC.Tests
             WaitFor(() => doc.Status == PenDocument.DocumentStatus.Waiting);
             Assert.False(this.communicator.Connected);
             Assert.False(doc.IsReadyToSend());
+        }
+
+        [Fact]
+        public void ConnectsThroughASocksProxyWithItsPassword()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Settings.Default.ProxyEnabled = true;
+            Settings.Default.ProxyType = "SOCKS5";
+            Settings.Default.ProxyHost = "127.0.0.1";
+            Settings.Default.ProxyPort = port;
+            Settings.Default.ProxyUsername = "penuser";
+            Settings.Default.ProxyPassword = "secret";
+            using (Process proxy = Process.Start(new ProcessStartInfo("microsocks", "-i 127.0.0.1 -p " + port + " -u penuser -P secret") { UseShellExecute = false }))
+            {
+                try
+                {
+                    WaitFor(() => { this.communicator.Connect(); return this.communicator.Connected; });
+                    this.hub.Broadcast("PopupMessage Proxy\tthrough");
+                    WaitFor(() => this.popups.Count == 1);
+
+                    this.communicator.Disconnect(false);
+                    Settings.Default.ProxyPassword = "wrong";
+                    this.communicator.Connect();
+                    Assert.False(this.communicator.Connected);
+                }
+                finally
+                {
+                    proxy.Kill();
+                }
+            }
         }
 
         [Fact]
