@@ -3,7 +3,7 @@ namespace PenPusher.Properties
     using System.Configuration;
 
     /// <summary>
-    /// The user's settings, as Settings.settings lists them; App.config holds their defaults.
+    /// The user's settings, as Settings.settings lists them.
     /// </summary>
     internal sealed class Settings : ApplicationSettingsBase
     {
