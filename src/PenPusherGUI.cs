@@ -518,6 +518,11 @@ namespace PenPusher
         readonly int BallonTipTimeout = 2500;
         public void ShowSystemTrayNotification(string tipText, ToolTipIcon icon)
         {
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(new MethodInvoker(() => ShowSystemTrayNotification(tipText, icon)));
+                return;
+            }
             Version version = Assembly.GetExecutingAssembly().GetName().Version;
             systemTrayNotifyIcon.ShowBalloonTip(BallonTipTimeout,
                         Assembly.GetExecutingAssembly().GetName().Name + " " + version,

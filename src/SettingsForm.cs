@@ -146,7 +146,7 @@ namespace PenPusher
             this.penPusherSettingsTabPage.Name = "penPusherSettingsTabPage";
             this.penPusherSettingsTabPage.Text = "PenPusher";
             AddRow(this.penPusherSettingsTabPage, 0, "", this.hideWhenMinimizedCheckBox);
-            AddRow(this.penPusherSettingsTabPage, 1, "Remove sent documents after (seconds)", this.removeAfterSecondsNumericUpDown);
+            AddRow(this.penPusherSettingsTabPage, 1, "Remove after (seconds)", this.removeAfterSecondsNumericUpDown);
             this.hideWhenMinimizedCheckBox.Text = "Hide when minimized";
             this.removeAfterSecondsNumericUpDown.Maximum = int.MaxValue;
             // 

@@ -41,9 +41,10 @@ namespace PenPusher.PGCProvider
             new Thread(() =>
             {
                 this.penProvider.OnPenActivityBegan();
+                APC_Retval started = APC_Retval.NOSUCHPEN;
                 try
                 {
-                    APC_Retval started = (APC_Retval)ApcDevice.StartPageTransaction(this.Id);
+                    started = (APC_Retval)ApcDevice.StartPageTransaction(this.Id);
                     foreach (string[] pages in pageSets)
                     {
                         if (started == APC_Retval.PAGETRANSACTIONALREADYSTARTED)
@@ -62,10 +63,6 @@ namespace PenPusher.PGCProvider
                             callback(this.encrypted ? new EncryptedPGC(data, pages, this.Id) : new PGC(data, pages, this.Id), null);
                         }
                     }
-                    if (started == APC_Retval.OK)
-                    {
-                        ApcDevice.EndPageTransaction(this.Id);
-                    }
                 }
                 catch (Exception e)
                 {
@@ -73,6 +70,10 @@ namespace PenPusher.PGCProvider
                 }
                 finally
                 {
+                    if (started == APC_Retval.OK)
+                    {
+                        ApcDevice.EndPageTransaction(this.Id);
+                    }
                     this.penProvider.OnPenActivityEnded();
                 }
             }) { IsBackground = true }.Start();

@@ -91,12 +91,15 @@ namespace Apc
             MemoryStream result = new MemoryStream();
             foreach (string page in pages)
             {
-                string file = PageFile(penId, page);
-                if (!File.Exists(file))
+                byte[] bytes;
+                try
+                {
+                    bytes = File.ReadAllBytes(PageFile(penId, page));
+                }
+                catch (IOException)
                 {
                     return NOSUCHPAGE;
                 }
-                byte[] bytes = File.ReadAllBytes(file);
                 byte[] head = Encoding.UTF8.GetBytes(page + "\n" + bytes.Length + "\n");
                 result.Write(head, 0, head.Length);
                 result.Write(bytes, 0, bytes.Length);
