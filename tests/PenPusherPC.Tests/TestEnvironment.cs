@@ -10,13 +10,14 @@ using Xunit;
 namespace PenPusherPC.Tests
 {
     /// <summary>
-    /// Points the program's data folder at a new temporary folder and empties the shared storage.
+    /// Points the program's data and settings folders at new temporary folders and empties the shared storage.
     /// </summary>
     public abstract class TestEnvironment
     {
         static TestEnvironment()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", NewFolder());
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", NewFolder());
         }
 
         protected TestEnvironment()

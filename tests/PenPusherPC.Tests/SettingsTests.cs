@@ -1,0 +1,30 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using PenPusher;
+using PenPusher.Properties;
+using Xunit;
+
+namespace PenPusherPC.Tests
+{
+    public class SettingsTests : TestEnvironment
+    {
+        [Fact]
+        public void OkSavesTheTypedSettings()
+        {
+            Settings.Default.HubAddress = "";
+            using (SettingsForm form = new SettingsForm { PGCProvider = new PenProvider() })
+            {
+                ((TextBox)typeof(SettingsForm).GetField("hubAddressTextBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text = " 127.0.0.1 ";
+                Assert.Equal(3, form.SettingsTabControl.TabPages.Count);
+                Assert.Equal("", Settings.Default.HubAddress);
+
+                typeof(SettingsForm).GetMethod("okButton_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+            }
+            Settings.Default.Reload();
+            Assert.Equal("127.0.0.1", Settings.Default.HubAddress);
+        }
+    }
+}
