@@ -90,17 +90,18 @@ namespace PenPusher
             {
                 string[] attached = ApcDevice.GetAttachedPens();
                 List<Pen> docked = new List<Pen>();
-                bool changed;
+                List<string> removed;
                 lock (this.pens)
                 {
-                    changed = this.pens.Keys.Except(attached).ToList().Count(id => this.pens.Remove(id)) > 0;
+                    removed = this.pens.Keys.Except(attached).ToList();
+                    removed.ForEach(id => this.pens.Remove(id));
                     foreach (string id in attached.Where(id => !this.pens.ContainsKey(id)))
                     {
                         this.pens[id] = new Pen(id, this);
                         docked.Add(this.pens[id]);
                     }
                 }
-                if (changed || docked.Count > 0)
+                if (removed.Count > 0 || docked.Count > 0)
                 {
                     Raise(this.PensChanged);
                 }
