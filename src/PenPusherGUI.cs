@@ -722,7 +722,7 @@ namespace PenPusher
             {
                 if (fileExit || (reason != CloseReason.UserClosing))
                 {
-                    if (penActivityProgressBar.Visible || penDocumentStorage.HasSendingDocuments())
+                    if (penActivityProgressBar.Available || penDocumentStorage.HasSendingDocuments())
                     {
                         DialogResult result = CenterWinDialog.ShowMessageBox(this,
                             "PenPusher is working. Are you sure you want to quit?",

@@ -93,8 +93,7 @@ namespace PenPusher.PGCProvider
 
         public override string ToString()
         {
-            // Throws once DeleteData has cleared the bytes, since data.Length is read unguarded.
-            return "Pen: " + this.penId + ", Pages: " + String.Join(",", PageIDs) + ", Size: " + this.data.Length + " bytes";
+            return "Pen: " + this.penId + ", Pages: " + String.Join(",", PageIDs) + ", Size: " + (this.data == null ? 0 : this.data.Length) + " bytes";
         }
 
         public bool HasPage(string page)

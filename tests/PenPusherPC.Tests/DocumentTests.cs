@@ -41,6 +41,7 @@ namespace PenPusherPC.Tests
             PenDocument sending = NewDocument("Sending");
             Storage.AddPenDocument(waiting);
             Storage.AddPenDocument(sending);
+            File.Delete(Path.Combine(PGC.GetPGCStorageDir(), waiting.Identifier + ".pgc"));
 
             PenDocumentStorage reloaded = PenDocumentStorage.Load();
 
@@ -50,6 +51,7 @@ namespace PenPusherPC.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, again.PGC.Data);
             Assert.Equal(sending.Name, again.Name);
             Assert.Contains(again.History, line => line.EndsWith("Status: Sending"));
+            Assert.Equal("Pen: pen1, Pages: 1.2.3.4, Size: 0 bytes", reloaded.GetPenDocument(waiting.Identifier).PGC.ToString());
         }
 
         [Fact]

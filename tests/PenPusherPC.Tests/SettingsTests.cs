@@ -26,5 +26,38 @@ namespace PenPusherPC.Tests
             Settings.Default.Reload();
             Assert.Equal("127.0.0.1", Settings.Default.HubAddress);
         }
+
+        [Fact]
+        public void QuitWhileAPenIsReadAsksFirstWhenTheWindowIsHidden()
+        {
+            PenProvider pens = new PenProvider();
+            using (PenPusherGUI gui = new PenPusherGUI { PenDocumentStorage = Storage, HubCommunicator = new DocumentTests.FakeHub(), PenProvider = pens })
+            using (Timer answer = new Timer { Interval = 100 })
+            {
+                IntPtr handle = gui.Handle;
+                pens.OnPenActivityBegan();
+                Application.DoEvents();
+                string asked = null;
+                answer.Tick += (sender, e) =>
+                {
+                    foreach (Form box in Application.OpenForms)
+                    {
+                        if (box != gui)
+                        {
+                            asked = box.Text;
+                            box.DialogResult = DialogResult.No;
+                            break;
+                        }
+                    }
+                };
+                answer.Start();
+
+                object exit = typeof(PenPusherGUI).GetMethod("ShouldExit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(gui, new object[] { CloseReason.WindowsShutDown });
+
+                Storage.SynchronizingObject = null;
+                Assert.Equal("Confirm quit", asked);
+                Assert.Equal(false, exit);
+            }
+        }
     }
 }
