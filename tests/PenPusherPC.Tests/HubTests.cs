@@ -95,11 +95,14 @@ namespace PenPusherPC.Tests
             PenDocument doc = new PenDocument(new PGC(PenData, new[] { "1.1.1.1" }, "pen1"));
             Storage.AddPenDocument(doc);
 
-            this.hub.Broadcast("GPS 1\t2");
-            this.hub.Broadcast("PenFileAttachment " + doc.Identifier + "\tphoto.jpg");
-            this.hub.Broadcast("PopupMessage Hello\tHub speaking");
-
-            WaitFor(() => this.popups.Count == 1);
+            // The hub may not have taken the connection yet, so the lines are sent until one arrives.
+            WaitFor(() =>
+            {
+                this.hub.Broadcast("GPS 1\t2");
+                this.hub.Broadcast("PenFileAttachment " + doc.Identifier + "\tphoto.jpg");
+                this.hub.Broadcast("PopupMessage Hello\tHub speaking");
+                return this.popups.Count > 0;
+            });
             Assert.Equal("Hello", this.popups[0].Title);
             Assert.Equal("Hub speaking", this.popups[0].Message);
             Assert.Equal("Attachment: photo.jpg", doc.Message);
@@ -151,8 +154,7 @@ namespace PenPusherPC.Tests
                 try
                 {
                     WaitFor(() => { this.communicator.Connect(); return this.communicator.Connected; });
-                    this.hub.Broadcast("PopupMessage Proxy\tthrough");
-                    WaitFor(() => this.popups.Count == 1);
+                    WaitFor(() => { this.hub.Broadcast("PopupMessage Proxy\tthrough"); return this.popups.Count > 0; });
 
                     this.communicator.Disconnect(false);
                     Settings.Default.ProxyPassword = "wrong";
