@@ -7,13 +7,13 @@ namespace PenPusher.Hub.MessageHandlers
     internal class SplitResultMessageHandler : GenericResponseMessageHandler
     {
         /// <summary>
-        /// Field 0 holds the pen id and field 1 the split result; the request list is not used.
+        /// Field 0 holds the document identifier and field 1 the split result; the request list is not used.
         /// </summary>
         public override void HandleMessage(ResponseMessage responseMessage, IList<RequestMessage> requestMessageList)
         {
             SplitResult result = new SplitResult(responseMessage.GetField(1));
-            string penId = responseMessage.GetField(0);
-            this.HubCommunicator.DispatchSplitResultsReceived(penId, result);
+            string identifier = responseMessage.GetField(0);
+            this.HubCommunicator.DispatchSplitResultsReceived(identifier, result);
         }
     }
 }
