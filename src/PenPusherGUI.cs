@@ -475,13 +475,13 @@ namespace PenPusher
             set
             {
                 penProvider = value;
-                penProvider.PenActivityBegan += pgcProvider_PenActivityBegan;
-                penProvider.PenActivityEnded += pgcProvider_PenActivityCompleted;
-                rightPanel1.PGCProvider = penProvider;
+                penProvider.PenActivityBegan += penProvider_PenActivityBegan;
+                penProvider.PenActivityEnded += penProvider_PenActivityEnded;
+                rightPanel1.PenProvider = penProvider;
             }
         }
 
-        private void pgcProvider_PenActivityCompleted()
+        private void penProvider_PenActivityEnded()
         {
             // Marshals onto the UI thread, so the pen provider may raise these events from any
             // thread.
@@ -491,7 +491,7 @@ namespace PenPusher
             }));
         }
 
-        private void pgcProvider_PenActivityBegan()
+        private void penProvider_PenActivityBegan()
         {
             this.BeginInvoke(new MethodInvoker(() =>
             {
@@ -686,7 +686,7 @@ namespace PenPusher
             SettingsForm settingsForm = new SettingsForm
             {
                 PenPusherGUI = this,
-                PGCProvider = penProvider,
+                PenProvider = penProvider,
                 StartPosition = FormStartPosition.CenterParent
             };
             // The enum value is used directly as the tab index, so SettingsForm.Tab must list its

@@ -19,7 +19,7 @@ namespace PenPusher
             this.InitializeComponent();
         }
 
-        public PenProvider PGCProvider
+        public PenProvider PenProvider
         {
             set
             {

@@ -70,7 +70,7 @@ namespace PenPusher
         /// <summary>
         /// Fills the pen tab with the docked pens and their revisions.
         /// </summary>
-        public PenProvider PGCProvider
+        public PenProvider PenProvider
         {
             set
             {

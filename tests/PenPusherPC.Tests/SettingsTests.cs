@@ -13,7 +13,7 @@ namespace PenPusherPC.Tests
         public void OkSavesTheTypedSettings()
         {
             Settings.Default.HubAddress = "";
-            using (SettingsForm form = new SettingsForm { PGCProvider = new PenProvider() })
+            using (SettingsForm form = new SettingsForm { PenProvider = new PenProvider() })
             {
                 ((TextBox)typeof(SettingsForm).GetField("hubAddressTextBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text = " 127.0.0.1 ";
                 Assert.Equal(3, form.SettingsTabControl.TabPages.Count);
