@@ -77,10 +77,8 @@ namespace PenPusher
                 return;
             }
             
-            PenDocument lastDocument = null;
-            
             // Save PGC received from the pen
-            lastDocument = new PenDocument(pgc, true);
+            PenDocument lastDocument = new PenDocument(pgc, true);
             // The pages are stored locally before they are cleared from the pen. If AddPenDocument
             // throws, RemovePages is never reached and the pages stay on the pen.
             penDocumentStorage.AddPenDocument(lastDocument);

@@ -151,7 +151,7 @@ namespace PenPusher.PGCProvider
             {
                 Directory.CreateDirectory(pgcBaseDir);
             }
-            File.WriteAllBytes(GetPGCFilePath(), this.data);
+            File.WriteAllBytes(pgcFilePath, this.data);
         }
 
         [OnSerialized()]

@@ -133,16 +133,13 @@ namespace PenPusher.Hub.Messages
 
 		protected string GetHeader()
 		{
-			string result =
-				TypeCode +
+			return TypeCode +
 				Size.ToString().PadLeft(((int)headerSize) - TypeCode.Length, '0');
-			return result;
 		}
 
 		public override string ToString()
 		{
-			string result = Encoding.UTF8.GetString(ToBytes());
-			return result;
+			return Encoding.UTF8.GetString(ToBytes());
 		}
 
 		public string GetField(int index)
