@@ -7,7 +7,8 @@ namespace PenPusher.Hub.MessageHandlers
     internal class SplitResultMessageHandler : GenericResponseMessageHandler
     {
         /// <summary>
-        /// Field 0 holds the document identifier and field 1 the split result; the request list is not used.
+        /// Field 0 holds the document identifier and field 1 the split result; the request list is
+        /// not used.
         /// </summary>
         public override void HandleMessage(ResponseMessage responseMessage, IList<RequestMessage> requestMessageList)
         {
